@@ -1,0 +1,12 @@
+using Mordsith.Resource;
+
+namespace YourFileHost2 {
+	/// <summary>
+	/// ダウンロードする方法を指定します
+	/// </summary>
+	public enum DownloadMode:int {
+		All= 0,     //すべて
+		Link,       //指定単語を含まないのみ
+		Select,     //選択したもの
+	}
+}

@@ -1,0 +1,3 @@
+namespace YourFileHost2 {
+	public delegate void DownloadRequestEventHandler(object sender, DownloadRequestEventArgs e);
+}

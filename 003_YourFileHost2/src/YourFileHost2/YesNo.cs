@@ -1,0 +1,11 @@
+using Mordsith.Resource;
+
+namespace YourFileHost2 {
+	/// <summary>
+	/// Yes,Noのcheck
+	/// </summary>
+	public enum YesNo:int {
+		No=0,
+		Yes,
+	}
+}
