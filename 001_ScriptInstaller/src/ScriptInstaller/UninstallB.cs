@@ -18,7 +18,7 @@ namespace yfh_uninstaller
                 if (ex is SystemException)
                     throw;
 
-                Pelvolin.Helper.MessageBoxHelper.ShowException("アンインストール失敗", ex);
+                Mordsith.Helper.MessageBoxHelper.ShowException("アンインストール失敗", ex);
                 Application.Exit();
                 return;
             }

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 
 using Mordsith.Util;
+using AsyncOperation = Mordsith.Util.AsyncOperation;
 
 namespace YourFileHost2
 {

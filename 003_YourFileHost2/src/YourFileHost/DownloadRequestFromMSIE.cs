@@ -33,6 +33,7 @@ namespace YourFileHost2
 					this.URI = uri;
 					break;
 				case DownloadMode.Link:
+				case DownloadMode.File_Only:
 					this.URI = Remove_ime_nu(uri);
 					break;
 				case DownloadMode.Select:

@@ -1,5 +1,3 @@
-using Mordsith.Resource;
-
 namespace YourFileHost2 {
 	/// <summary>
 	/// ダウンロードする方法を指定します
@@ -8,5 +6,6 @@ namespace YourFileHost2 {
 		All= 0,     //すべて
 		Link,       //指定単語を含まないのみ
 		Select,     //選択したもの
+		File_Only,  //単一ファイル
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using Mordsith.Resource;
 
 namespace YourFileHost2 {
 	/// <summary>
@@ -13,5 +12,20 @@ namespace YourFileHost2 {
 		public readonly float KBytesPerSecond;
 		public readonly TimeSpan EstimateTime;
 		public readonly string Message; //labelに表示するなにか
+
+		/// <param name="dl">ダウンローダ（待機中ならば null）</param>
+		public DownloaderInfo(YFHDownloader2 dl) {
+			if (dl == null) {
+				this.VideoName = string.Empty;
+				return;
+			}
+			this.VideoName = dl.YFH.VideoName;
+			this.BytesReceived = dl.BytesReceived;
+			this.ContentLength = dl.ContentLength;
+			this.Percentage = dl.Percentage;
+			this.KBytesPerSecond = dl.KBytesPerSecond;
+			this.EstimateTime = dl.EstimateTime;
+			this.Message = dl.StatusMessage;
+		}
 	}
 }

@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.ComponentModel;
 using Mordsith.Util;
+using AsyncOperation = Mordsith.Util.AsyncOperation;
 
 namespace YourFileHost2
 {

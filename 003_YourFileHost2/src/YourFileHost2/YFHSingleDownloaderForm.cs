@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Mordsith.Helper;
-using Mordsith.Resource;
 using System.Diagnostics;
 using System.IO;
 

@@ -1,5 +1,3 @@
-using Mordsith.Resource;
-
 namespace YourFileHost2 {
 	/// <summary>
 	/// Yes,Noのcheck

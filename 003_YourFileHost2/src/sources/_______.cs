@@ -9,7 +9,7 @@ using Mordsith.Util;
 namespace YourFileHost2 {
     public class ScriptInstaller {
 
-        public static readonly string ScriptDirectoryName = @"script\";
+        public static readonly string ScriptDirectoryName = "script";
 
         public readonly string ApplicationPath;
         public readonly string ApplicationDirectory;

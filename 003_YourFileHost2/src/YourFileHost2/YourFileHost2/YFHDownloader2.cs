@@ -7,6 +7,7 @@ using System.IO;
 using System.ComponentModel;
 using Mordsith;
 using Mordsith.Util;
+using AsyncOperation = Mordsith.Util.AsyncOperation;
 using Mordsith.Failure;
 
 namespace YourFileHost2 {
