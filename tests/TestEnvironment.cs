@@ -21,6 +21,7 @@ namespace Tests
 		{
 			Environment.CurrentDirectory = Dir;
 			foreach (string f in Directory.GetFiles(Dir, "*.txt")) File.Delete(f);
+			File.Delete("preferences");
 			if (Directory.Exists(SaveDirectory)) Directory.Delete(SaveDirectory, true);
 			File.WriteAllText("設定.txt", "SaveDirectory = " + SaveDirectory + "\nJoinedDirectory = " + Path.Combine(SaveDirectory, "結合済み動画")
 				+ "\nVersion = 100\nConnectionLimit = 2\nRetryCount = 2\nMSIEContextMenu = no\n", ShiftJis);

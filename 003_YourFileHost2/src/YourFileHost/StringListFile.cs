@@ -41,7 +41,7 @@ namespace YourFileHost2
 			lock (_rg_entry.SyncRoot)
 			{
 				foreach (string entry in _rg_entry)
-					if (entry.IndexOf(s) != -1)
+					if (s.IndexOf(entry) != -1)
 						return true;
 
 				return false;

@@ -90,6 +90,7 @@ namespace YourFileHost2
 			// 
 			// AsfbinDialog
 			// 
+			this.AutoScaleBaseSize = new System.Drawing.Size(5, 12);
 			this.AcceptButton = this._btn_ok;
 			this.CancelButton = this._btn_cancel;
 			this.ClientSize = new System.Drawing.Size(416, 96);

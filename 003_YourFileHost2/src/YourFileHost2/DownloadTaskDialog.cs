@@ -39,7 +39,7 @@ namespace YourFileHost2
 			this._lb_message.Location = new System.Drawing.Point(8, 8);
 			this._lb_message.Name = "_lb_message";
 			this._lb_message.Size = new System.Drawing.Size(328, 32);
-			this._lb_message.Text = "前回中断したダウンロードがあります。破棄して新しくダウンロードを始めますか？";
+			this._lb_message.Text = "前回中断したダウンロードを破棄して、新しく始めますか？";
 			// 
 			// _tb_names
 			// 
@@ -72,6 +72,7 @@ namespace YourFileHost2
 			// 
 			// DownloadTaskDialog
 			// 
+			this.AutoScaleBaseSize = new System.Drawing.Size(5, 12);
 			this.AcceptButton = this._btn_yes;
 			this.CancelButton = this._btn_no;
 			this.ClientSize = new System.Drawing.Size(344, 232);

@@ -73,6 +73,7 @@ namespace YourFileHost2
 			// 
 			// SettingDialog
 			// 
+			this.AutoScaleBaseSize = new System.Drawing.Size(5, 12);
 			this.AcceptButton = this._btn_ok;
 			this.CancelButton = this._btn_cancel;
 			this.ClientSize = new System.Drawing.Size(304, 148);

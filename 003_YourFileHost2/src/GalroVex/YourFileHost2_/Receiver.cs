@@ -32,7 +32,7 @@ namespace YourFileHost2
 
 			foreach (string uri in this.Items)
 			{
-				for (DateTime dt = DateTime.Now; (now - dt).Duration().Days < days; dt = dt.AddDays(-1))
+				for (DateTime dt = now; (now - dt).Duration().Days < days; dt = dt.AddDays(-1))
 					// blog-date-yyyyMMdd.html とblog-date-yyyy-mm-dd.html の二種類があるが、
 					// ドメインによって違うとかではないばず・・。
 					al.Add(String.Format("{0}blog-date-{1:0000}{2:00}{3:00}.html", uri, dt.Year, dt.Month, dt.Day));

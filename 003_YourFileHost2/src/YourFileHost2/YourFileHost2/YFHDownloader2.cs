@@ -229,7 +229,7 @@ namespace YourFileHost2 {
 						lock(this) {
 							this._response_etag = resp.GetResponseHeader("ETag");
 						}
-						strm_file.SetLength(this.ContentLength);
+						strm_file.SetLength(this.BytesReceived);
 						byte[] b = new byte[20 * 1024];
 						while(true) {
 							ar = strm_resp.BeginRead(b, 0, b.Length, null, null);
