@@ -8,6 +8,7 @@ using YourFileHost2;
 
 namespace Tests
 {
+	[Collection("YFH")]
 	public class DownloadTests : IDisposable
 	{
 		private readonly YFHDownloaderForm _form = new YFHDownloaderForm();

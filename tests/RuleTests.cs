@@ -5,6 +5,7 @@ using YourFileHost2;
 
 namespace Tests
 {
+	[Collection("YFH")]
 	public class RuleTests
 	{
 		public RuleTests() { TestEnvironment.Init(); }

@@ -7,6 +7,7 @@ using YourFileHost2;
 
 namespace Tests
 {
+	[Collection("YFH")]
 	public class StartTests
 	{
 		public StartTests() { TestEnvironment.Init(); }

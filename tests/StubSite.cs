@@ -34,10 +34,14 @@ namespace Tests
 			_server = Process.Start(psi);
 			_server.ErrorDataReceived += (s, e) => { lock (Log) if (e.Data != null) Log.Add(e.Data); };
 			_server.BeginErrorReadLine();
-			AppDomain.CurrentDomain.ProcessExit += (s, e) => _server.Kill();
 			Proxy = "http://127.0.0.1:" + port;
 			WebRequest.DefaultWebProxy = new WebProxy(Proxy);
 			TestEnvironment.PumpUntil(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, 10);
+		}
+
+		public static void Stop()
+		{
+			if (!_server.HasExited) _server.Kill();
 		}
 
 		/// <summary>

@@ -9,6 +9,15 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
+	/// すべてのテストの後で stubs のサーバーを止める
+	/// </summary>
+	[CollectionDefinition("YFH")]
+	public class YFHCollection : ICollectionFixture<YFHCollection>, IDisposable
+	{
+		public void Dispose() { StubSite.Stop(); }
+	}
+
+	/// <summary>
 	/// テストはプログラムと同じく exe のフォルダで動き、設定.txt と保存先をそこに置く
 	/// </summary>
 	public static class TestEnvironment

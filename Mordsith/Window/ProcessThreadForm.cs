@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Windows.Forms;
 
 namespace Mordsith.Window
@@ -27,8 +28,19 @@ namespace Mordsith.Window
 		private void ProcessThreadForm_Load(object sender, EventArgs e)
 		{
 			foreach (ProcessThread th in Process.GetCurrentProcess().Threads)
-				this._lv_threads.Items.Add(new ListViewItem(new string[] {
-					th.Id.ToString(), th.ThreadState.ToString(), th.TotalProcessorTime.ToString() }));
+				if (th != null) AddThread(th.Id.ToString(), th.ThreadState.ToString(), th.TotalProcessorTime);
+			// Mono では ProcessThread が得られないので /proc から読む
+			if (this._lv_threads.Items.Count == 0 && Directory.Exists("/proc/self/task"))
+				foreach (string dir in Directory.GetDirectories("/proc/self/task"))
+				{
+					string[] stat = File.ReadAllText(Path.Combine(dir, "stat")).Split(')')[1].Split(' ');
+					AddThread(Path.GetFileName(dir), stat[1], TimeSpan.FromMilliseconds((long.Parse(stat[12]) + long.Parse(stat[13])) * 10));
+				}
+		}
+
+		private void AddThread(string id, string state, TimeSpan time)
+		{
+			this._lv_threads.Items.Add(new ListViewItem(new string[] { id, state, time.ToString() }));
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
@@ -129,7 +130,7 @@ namespace YourFileHost2
 		public static void StartClient()
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (string arg in Environment.GetCommandLineArgs())
+			foreach (string arg in Environment.GetCommandLineArgs().Skip(1))
 			{
 				sb.Append('"');
 				sb.Append(arg);

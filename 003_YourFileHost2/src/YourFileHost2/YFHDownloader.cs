@@ -314,7 +314,7 @@ namespace YourFileHost2
 			_request_from_ie = new DownloadRequestFromMSIE(this);
 			_request_from_ie.EvRequest += new DownloadRequestEventHandler(OnDownloadRequestFromMSIE);
 			_request_from_ie.StartServer();
-			if (System.Environment.GetCommandLineArgs().Length == 2)
+			if (System.Environment.GetCommandLineArgs().Length == 3)
 				DownloadRequestFromMSIE.StartClient();
 		}
 		private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
