@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+using YourFileHost2;
+
+namespace Tests
+{
+	[Collection("YFH")]
+	public class JoinTests : IDisposable
+	{
+		private static readonly string Asfbin = Path.GetFullPath(Path.Combine(TestEnvironment.Dir, "../../../../stubs/asfbin"));
+		private static readonly string Parts = Path.Combine(TestEnvironment.Dir, "parts");
+		private static readonly string Joined = Path.Combine(TestEnvironment.SaveDirectory, "結合済み動画");
+		private YFHDownloaderForm _form;
+
+		public JoinTests()
+		{
+			TestEnvironment.Init();
+			Directory.CreateDirectory(Parts);
+		}
+
+		public void Dispose()
+		{
+			_form.Close();
+			_form.Dispose();
+		}
+
+		private static string Part(string name, string content)
+		{
+			string path = Path.Combine(Parts, name);
+			File.WriteAllText(path, content);
+			return path;
+		}
+
+		/// <summary>
+		/// メインウィンドウの VideoGlue にファイルをドロップする
+		/// </summary>
+		private void Drop(string asfbin_path, params string[] paths)
+		{
+			Setting.Instance.SetObject("AsfbinPath", asfbin_path);
+			_form = new YFHDownloaderForm();
+			_form.Show();
+			Application.DoEvents();
+			VideoGlue vg = (VideoGlue)typeof(YFHDownloaderForm).GetField("_vg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form);
+			vg.OnFileDropped(paths);
+		}
+
+		[Fact]
+		public void DroppedPartsAreJoinedAfterAskingForAsfbinAndTheSourcesDeleted()
+		{
+			string[] parts = { Part("clip02.wmv", "BBB"), Part("clip01.wmv", "AAA") };
+			Timer t = new Timer();
+			t.Tick += (s, e) => { AsfbinDialog d = Application.OpenForms.OfType<AsfbinDialog>().FirstOrDefault(); if (d != null) { t.Stop(); d.Controls.OfType<TextBox>().First().Text = Asfbin; d.DialogResult = DialogResult.OK; } };
+			t.Start();
+			Drop(Path.Combine(Parts, "no_asfbin"), parts);
+			t.Dispose();
+			Assert.True(TestEnvironment.PumpUntil(() => !File.Exists(parts[0]) && !File.Exists(parts[1]), 10));
+			Assert.Equal("AAABBB", File.ReadAllText(Path.Combine(Joined, "clip.asf")));
+			Assert.Contains("AsfbinPath = " + Asfbin, File.ReadAllText("設定.txt", TestEnvironment.ShiftJis));
+		}
+
+		[Fact]
+		public void NameWithoutTrailingDigitsIsUsedWhole()
+		{
+			Drop(Asfbin, Part("movie_b.wmv", "2"), Part("movie.wmv", "1"));
+			Assert.True(TestEnvironment.PumpUntil(() => File.Exists(Path.Combine(Joined, "movie.asf")), 10));
+		}
+
+		[Fact]
+		public void FailedJoinLeavesTheSources()
+		{
+			string part = Part("keep1.wmv", "K");
+			Drop(Asfbin, part, Path.Combine(Parts, "keep2.wmv"));
+			TestEnvironment.PumpUntil(() => !File.Exists(part), 3);
+			Assert.True(File.Exists(part));
+			Assert.False(File.Exists(Path.Combine(Joined, "keep.asf")));
+		}
+	}
+}
