@@ -53,18 +53,6 @@ namespace Tests
 			return File.ReadAllLines(Path.Combine(TestEnvironment.SaveDirectory, "ダウンロードログ.txt"), TestEnvironment.ShiftJis).Where(l => l.Contains(" " + name + " ")).ToArray();
 		}
 
-		/// <summary>
-		/// 閉じるまでの間、開いたダイアログを操作する
-		/// </summary>
-		private Timer OnDialog<T>(Action<T> act) where T : Form
-		{
-			Timer t = new Timer();
-			t.Interval = 100;
-			t.Tick += (s, e) => { T dlg = Application.OpenForms.OfType<T>().FirstOrDefault(f => f != _form); if (dlg != null) { t.Stop(); act(dlg); } };
-			t.Start();
-			return t;
-		}
-
 		[Fact]
 		public void DownloadFindsVideosInContainerPagesAndSkipsFilteredOnes()
 		{
@@ -96,7 +84,7 @@ namespace Tests
 		[Fact]
 		public void VideoWithoutLinkIsRetriedAndLoggedAsFailed()
 		{
-			using (Timer t = OnDialog<ExtractorDialog>(d => { d.Controls.OfType<TextBox>().First().Text = StubSite.VideoUri("gone.wmv"); d.DialogResult = DialogResult.OK; }))
+			using (Timer t = TestEnvironment.OnDialog<ExtractorDialog>(d => { d.Controls.OfType<TextBox>().First().Text = StubSite.VideoUri("gone.wmv"); d.DialogResult = DialogResult.OK; }))
 				Run("_btn_input");
 			string[] lines = LogLines("gone.wmv");
 			Assert.Equal(1 + Setting.Instance.GetInteger("RetryCount"), lines.Length);
@@ -108,7 +96,7 @@ namespace Tests
 		public void StopKeepsTheFragmentAndRestartResumesIt()
 		{
 			string uri = StubSite.AddVideo("long.wmv", 2000000);
-			using (Timer t = OnDialog<ExtractorDialog>(d => { d.Controls.OfType<TextBox>().First().Text = "see " + uri; d.DialogResult = DialogResult.OK; }))
+			using (Timer t = TestEnvironment.OnDialog<ExtractorDialog>(d => { d.Controls.OfType<TextBox>().First().Text = "see " + uri; d.DialogResult = DialogResult.OK; }))
 				Find<Button>("_btn_input").PerformClick();
 			Assert.True(TestEnvironment.PumpUntil(() => _form.Controls.Find("_lv_status", true).Cast<ListView>().Any(lv => lv.Items.Count > 0 && lv.Items[0].SubItems[2].Text.StartsWith("4")), 20));
 			Find<Button>("_btn_stop").PerformClick();
@@ -129,7 +117,7 @@ namespace Tests
 		{
 			File.WriteAllText("前回のダウンロードキュー.txt", StubSite.VideoUri("queued.wmv") + "\n");
 			string[] names = null;
-			using (Timer t = OnDialog<DownloadTaskDialog>(d => { names = d.Controls.OfType<TextBox>().First().Lines; d.DialogResult = DialogResult.No; }))
+			using (Timer t = TestEnvironment.OnDialog<DownloadTaskDialog>(d => { names = d.Controls.OfType<TextBox>().First().Lines; d.DialogResult = DialogResult.No; }))
 			{
 				Find<Button>("_btn_start").PerformClick();
 				Assert.True(TestEnvironment.PumpUntil(() => names != null, 10));
@@ -142,7 +130,7 @@ namespace Tests
 		public void RestartWithoutSavedQueueOnlyTellsSo()
 		{
 			string text = null;
-			using (Timer t = OnDialog<Form>(d => { text = d.Text; d.Close(); }))
+			using (Timer t = TestEnvironment.OnDialog<Form>(d => { text = d.Text; d.Close(); }, _form))
 			{
 				Find<Button>("_btn_restart").PerformClick();
 			}
@@ -153,7 +141,7 @@ namespace Tests
 		[Fact]
 		public void TextWithoutLinksStartsNothing()
 		{
-			using (Timer t = OnDialog<ExtractorDialog>(d => { d.Controls.OfType<TextBox>().First().Text = "no links"; d.DialogResult = DialogResult.OK; }))
+			using (Timer t = TestEnvironment.OnDialog<ExtractorDialog>(d => { d.Controls.OfType<TextBox>().First().Text = "no links"; d.DialogResult = DialogResult.OK; }))
 				Find<Button>("_btn_input").PerformClick();
 			Assert.True(Find<Button>("_btn_start").Enabled);
 			Assert.False(Find<Button>("_btn_stop").Enabled);

@@ -52,11 +52,8 @@ namespace Tests
 		public void DroppedPartsAreJoinedAfterAskingForAsfbinAndTheSourcesDeleted()
 		{
 			string[] parts = { Part("clip02.wmv", "BBB"), Part("clip01.wmv", "AAA") };
-			Timer t = new Timer();
-			t.Tick += (s, e) => { AsfbinDialog d = Application.OpenForms.OfType<AsfbinDialog>().FirstOrDefault(); if (d != null) { t.Stop(); d.Controls.OfType<TextBox>().First().Text = Asfbin; d.DialogResult = DialogResult.OK; } };
-			t.Start();
-			Drop(Path.Combine(Parts, "no_asfbin"), parts);
-			t.Dispose();
+			using (Timer t = TestEnvironment.OnDialog<AsfbinDialog>(d => { d.Controls.OfType<TextBox>().First().Text = Asfbin; d.DialogResult = DialogResult.OK; }))
+				Drop(Path.Combine(Parts, "no_asfbin"), parts);
 			Assert.True(TestEnvironment.PumpUntil(() => !File.Exists(parts[0]) && !File.Exists(parts[1]), 10));
 			Assert.Equal("AAABBB", File.ReadAllText(Path.Combine(Joined, "clip.asf")));
 			Assert.Contains("AsfbinPath = " + Asfbin, File.ReadAllText("設定.txt", TestEnvironment.ShiftJis));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -51,6 +52,18 @@ namespace Tests
 				System.Threading.Thread.Sleep(20);
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// 開いたダイアログ（except 以外）を見つけたら一度だけ操作するタイマー
+		/// </summary>
+		public static Timer OnDialog<T>(Action<T> act, Form except = null) where T : Form
+		{
+			Timer t = new Timer();
+			t.Interval = 100;
+			t.Tick += (s, e) => { T dlg = Application.OpenForms.OfType<T>().FirstOrDefault(f => f != except); if (dlg != null) { t.Stop(); act(dlg); } };
+			t.Start();
+			return t;
 		}
 	}
 }

@@ -43,11 +43,7 @@ namespace Mordsith.Util
 
 		public void Start()
 		{
-			lock (this)
-			{
-				if (_started) throw new InvalidOperationException("既に開始しています。");
-				_started = true;
-			}
+			lock (this) _started = true;
 			Thread th = new Thread(new ThreadStart(InternalStart));
 			th.IsBackground = true;
 			th.Start();
