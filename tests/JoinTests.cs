@@ -40,10 +40,13 @@ namespace Tests
 		/// </summary>
 		private void Drop(string asfbin_path, params string[] paths)
 		{
-			Setting.Instance.SetObject("AsfbinPath", asfbin_path);
-			_form = new YFHDownloaderForm();
-			_form.Show();
-			Application.DoEvents();
+			if (_form == null)
+			{
+				Setting.Instance.SetObject("AsfbinPath", asfbin_path);
+				_form = new YFHDownloaderForm();
+				_form.Show();
+				Application.DoEvents();
+			}
 			VideoGlue vg = (VideoGlue)typeof(YFHDownloaderForm).GetField("_vg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form);
 			vg.OnFileDropped(paths);
 		}
@@ -64,6 +67,27 @@ namespace Tests
 		{
 			Drop(Asfbin, Part("movie_b.wmv", "2"), Part("movie.wmv", "1"));
 			Assert.True(TestEnvironment.PumpUntil(() => File.Exists(Path.Combine(Joined, "movie.asf")), 10));
+		}
+
+		[Fact]
+		public void SecondDropDuringAJoinJoinsBothBatches()
+		{
+			Environment.SetEnvironmentVariable("ASFBIN_DELAY", "1");
+			try
+			{
+				string[] first = { Part("first1.wmv", "1"), Part("first2.wmv", "2") };
+				Drop(Asfbin, first);
+				System.Threading.Thread.Sleep(500);
+				string[] second = { Part("second1.wmv", "3"), Part("second2.wmv", "4") };
+				Drop(Asfbin, second);
+				Assert.True(TestEnvironment.PumpUntil(() => !first.Concat(second).Any(File.Exists), 10));
+				Assert.Equal("12", File.ReadAllText(Path.Combine(Joined, "first.asf")));
+				Assert.Equal("34", File.ReadAllText(Path.Combine(Joined, "second.asf")));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("ASFBIN_DELAY", null);
+			}
 		}
 
 		[Fact]

@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
 using Mordsith.Util;
 using Xunit;
 using YourFileHost2;
@@ -58,6 +61,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RequestsFromClientThreadsAfterABrokenOneAreAllCarriedOut()
+		{
+			using (YFHDownloaderForm form = new YFHDownloaderForm())
+			{
+				form.Show();
+				File.WriteAllText(Path.Combine(Path.GetTempPath(), "yfh_downloader__msie_relay_file"), "x");
+				foreach (string name in new[] { "thread1.wmv", "thread2.wmv" })
+				{
+					TestEnvironment.PumpUntil(() => false, 2); // 連射防止の 1 秒を空ける
+					string uri = StubSite.AddVideo(name, 1000);
+					Thread client = new Thread(() => DownloadRequestFromMSIE.SendRequest(new DownloadRequestInfo("Link", uri, uri)));
+					client.Start();
+					client.Join();
+					Assert.True(TestEnvironment.PumpUntil(() => DownloadedVideoList.Instance.Contains(name), 20));
+				}
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void ScriptInstallerWritesScriptsAndMenusAndUninstallRemovesThem()
 		{
 			ScriptInstaller msi = new ScriptInstaller(Exe);
@@ -86,7 +109,20 @@ namespace Tests
 				dl.WaitUntilDone();
 				Assert.True(dl.HasCompleted);
 			}
-			Assert.Equal(File.ReadAllBytes(Path.Combine(StubSite.Folder, "single.wmv")), File.ReadAllBytes(Path.Combine(dir, "chosen.wmv")));
+			byte[] data = File.ReadAllBytes(Path.Combine(StubSite.Folder, "single.wmv"));
+			Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "chosen.wmv")));
+
+			// 選んだ名前で残した断片から再開する
+			File.Delete(Path.Combine(dir, "chosen.wmv"));
+			string fragment = Path.Combine(dir, "chosen.wmv." + BitConverter.ToString(MD5.Create().ComputeHash(data)).Replace("-", "").ToLower() + ".etag");
+			File.WriteAllBytes(fragment, data.Take(1500).ToArray());
+			using (YFHDownloader2 dl = new YFHDownloader2(null, uri, dir, "chosen.wmv"))
+			{
+				dl.Start();
+				dl.WaitUntilDone();
+			}
+			Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "chosen.wmv")));
+			Assert.False(File.Exists(fragment));
 		}
 	}
 }

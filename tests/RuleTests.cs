@@ -58,5 +58,22 @@ namespace Tests
 			StubSite.AssertSame("stale.wmv");
 			Assert.False(File.Exists(fragment));
 		}
+
+		[Fact]
+		public void FragmentIsKeptWhenTheResumeFails()
+		{
+			// 動画ページのリンク先が 404 を返す
+			File.WriteAllText(Path.Combine(StubSite.Folder, "expired.html"), "\"http://38.1.2.3/dl/" + new string('0', 32) + "/00000000/video/expired.wmv\"");
+			Directory.CreateDirectory(TestEnvironment.SaveDirectory);
+			string fragment = Path.Combine(TestEnvironment.SaveDirectory, "expired.wmv.0123abcd.etag");
+			File.WriteAllBytes(fragment, new byte[3000]);
+			using (YFHDownloader2 dl = new YFHDownloader2(null, "http://pages.example.com/expired.html?cat=video&file=expired.wmv", TestEnvironment.SaveDirectory))
+			{
+				dl.Start();
+				dl.WaitUntilDone();
+				Assert.Equal(VideoState.Failed, dl.VideoState);
+			}
+			Assert.Equal(3000, new FileInfo(fragment).Length);
+		}
 	}
 }

@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 
 using Mordsith.Helper;
 using Mordsith.Util;
@@ -118,6 +119,7 @@ namespace YourFileHost2
 						DataContractSerializer serializer = new DataContractSerializer(typeof(DownloadRequestInfo));
 						serializer.WriteObject(fs, info);
 					}
+					m.ReleaseMutex();
 				}
 			}
 		}
@@ -179,8 +181,12 @@ namespace YourFileHost2
 					}
 					catch (Exception ex)
 					{
-						if (ex is SystemException) throw;
+						if (ex is SystemException && !(ex is IOException || ex is SerializationException || ex is XmlException)) throw;
 						return;
+					}
+					finally
+					{
+						m.ReleaseMutex();
 					}
 				}
 			}

@@ -41,11 +41,11 @@ namespace YourFileHost2 {
 
         private string _decoded_uri = null;
 
-        public YFH(string video_uri, string save_directory)
+        public YFH(string video_uri, string save_directory, string save_video_name)
         {
             this.EncodedUri = video_uri;
             this.VideoName = Helper.GetVideoNameFromUri(this.EncodedUri);
-            this.VideoPath = Path.Combine(save_directory, this.VideoName);
+            this.VideoPath = Path.Combine(save_directory, save_video_name ?? this.VideoName);
 
             this._fragment_path = this.SearchFragmentFile(this.VideoPath);
 
@@ -57,9 +57,8 @@ namespace YourFileHost2 {
             }
         }
 
-        public YFH(string video_uri, string save_directory, string save_video_name) : this(video_uri, save_directory)
+        public YFH(string video_uri, string save_directory) : this(video_uri, save_directory, null)
         {
-            this.VideoPath = Path.Combine(save_directory, save_video_name);
         }
 
         /// <summary>
@@ -109,6 +108,11 @@ namespace YourFileHost2 {
             if (!File.Exists(this.VideoPath))
                 return;
 
+            // 再開中に応答がなかった場合には、元の断片のetagで戻す
+
+            if (etag == null && this.IsFragment)
+                etag = String.Format("\"{0}\"", this.ETag);
+
             // 動画の保存先が欠損した場合には、ファイル自体を削除する
 
             if (etag == null || etag.Length < 2)
@@ -123,10 +127,16 @@ namespace YourFileHost2 {
         }
 
         /// <summary>
-        /// 動画ファイルを削除する
+        /// 動画ファイルを削除する（再開中の断片は断片に戻す）
         /// </summary>
         public void FailOperation() 
         {
+            if (this.IsFragment)
+            {
+                this.CancelOperation(null);
+                return;
+            }
+
             try { File.Delete(this.VideoPath); }
             catch (Exception) { }
         }

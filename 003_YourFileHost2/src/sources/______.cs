@@ -91,7 +91,7 @@ namespace YourFileHost2 {
             {
                 _asfbin = new Process();
                 _asfbin.EnableRaisingEvents = true;
-                _asfbin.Exited += this.OnJoined;
+                _asfbin.Exited += delegate(object sender, EventArgs e) { this.OnJoined(sender, videos); };
 
                 _asfbin.StartInfo.FileName = _asfbin_path;
                 _asfbin.StartInfo.Arguments = this.CreateArguments(new ArrayList(videos));
@@ -111,15 +111,16 @@ namespace YourFileHost2 {
         /// <summary>
         /// asfbinがファイルを結合した際に実行されるイベント
         /// </summary>
-        public void OnJoined(object sender, EventArgs e)
+        public void OnJoined(object sender, string[] videos)
         {
-            int exit_code = _asfbin.ExitCode;
-            _asfbin.Dispose();
+            Process asfbin = (Process)sender;
+            int exit_code = asfbin.ExitCode;
+            asfbin.Dispose();
 
             if (exit_code != 0)
                 return;
 
-            Delete(_paths);
+            Delete(videos);
         }
 
         /// <summary>
