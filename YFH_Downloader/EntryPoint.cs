@@ -26,7 +26,7 @@ namespace YFH_Downloader {
 		public static EntryPoint Me{
 			get{
 				if (EntryPoint._ins == null) {
-					EntryPoint._ins = new EntryPoint();;
+					EntryPoint._ins = new EntryPoint();
 				}
 				return EntryPoint._ins;
 			}

@@ -13,7 +13,7 @@ namespace YourFileHost2
 		{
 		}
 
-		public void WriteVideoUris(System.Collections.ICollection uris)
+		public void WriteVideoUris(ICollection uris)
 		{
 			StringBuilder sb = new StringBuilder(70 * uris.Count);
 			foreach (var uri in uris)

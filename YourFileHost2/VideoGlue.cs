@@ -16,7 +16,7 @@ namespace YourFileHost2 {
 
         private Process _asfbin = null;
 
-        public VideoGlue(System.Windows.Forms.Control control) : base(control) 
+        public VideoGlue(Control control) : base(control) 
         {
         }
 
@@ -26,12 +26,8 @@ namespace YourFileHost2 {
         /// <param name="videos"></param>
         public void Delete(string[] videos)
         {
-            ArrayList v = new ArrayList(videos.Length);
-
             foreach (string item in videos)
             {
-                v.Add(Path.GetFileName(item));
-
                 if (item == _output_path)
                     continue;
 

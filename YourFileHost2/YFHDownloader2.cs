@@ -80,7 +80,7 @@ namespace YourFileHost2 {
 				if(this.ContentLength == 0) {
 					return 0;
 				} else {
-					return (float)this.BytesReceived / (float)this.ContentLength * 100;
+					return (float)this.BytesReceived / this.ContentLength * 100;
 				}
 			}
 		}

@@ -528,7 +528,7 @@ namespace YourFileHost2
 			{
 				if (_lv_status.Items.Count <= i)
 				{
-					string[] items = new string[(int)_lv_status.Columns.Count];
+					string[] items = new string[_lv_status.Columns.Count];
 					items.Initialize();
 					_lv_status.Items.Add(new ListViewItem(items));
 				}

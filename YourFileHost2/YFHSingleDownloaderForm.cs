@@ -11,7 +11,7 @@ namespace YourFileHost2 {
 	public partial class YFHSingleDownloaderForm : Form {
 		private YFHDownloader2 _downloader = null;
 		private string _video_uri = String.Empty;
-		private int _retry_count = (int)10; //リトライ回数
+		private int _retry_count = 10; //リトライ回数
 		private string _save_path;
 
 		public YFHSingleDownloaderForm() {
