@@ -36,11 +36,11 @@ namespace YFH_Downloader {
 		/// MSIEのコンテキストメニューへのインストールとアンインストールを行う
 		/// </summary>
 		public void InstallScript(){
-			bool mr = Setting.Instance.MSIEContextMenu;
+			bool use_menu = Setting.Instance.MSIEContextMenu;
 			try{
 				ScriptInstaller msi = new ScriptInstaller(Application.ExecutablePath);
 
-				if(mr){
+				if(use_menu){
 					//インストールされていなければ
 					if(msi.ShouldInstall){
 						if(MessageBoxHelper.ShowYesNo("インターネットエクスプローラーにメニューを追加しますか？", "インストールの確認", true) == DialogResult.No){
@@ -61,7 +61,7 @@ namespace YFH_Downloader {
 				if(e is SystemException)
 					throw;
 				else
-					MessageBoxHelper.ShowException(mr ? "インストール失敗" : "アンインストール失敗", e);
+					MessageBoxHelper.ShowException(use_menu ? "インストール失敗" : "アンインストール失敗", e);
 			}
 		}
 

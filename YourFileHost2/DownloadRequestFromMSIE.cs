@@ -140,11 +140,11 @@ namespace YourFileHost2
 				sb.Append(' ');
 			}
 
-			using (Process msie = new Process())
+			using (Process client = new Process())
 			{
-				msie.StartInfo.FileName  = Application.ExecutablePath;
-				msie.StartInfo.Arguments = sb.ToString();
-				msie.Start();
+				client.StartInfo.FileName  = Application.ExecutablePath;
+				client.StartInfo.Arguments = sb.ToString();
+				client.Start();
 			}
 		}
 

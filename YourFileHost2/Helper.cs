@@ -21,7 +21,7 @@ namespace YourFileHost2
 		
 		private static readonly Regex _get_etag = new Regex(@"\.(?<etag>[^.]+)\.etag$", RegexOptions.Compiled);
 		
-		private static readonly string _downloaded_list_path = 
+		private static readonly string _download_log_path = 
 			Path.Combine(Setting.Instance.GetString("SaveDirectory"), "ダウンロードログ.txt");
 
 		/// <summary>
@@ -85,7 +85,7 @@ namespace YourFileHost2
 
 		public static void WriteDownloadLog(YFHDownloader2 dl, bool success, Exception e) 
 		{
-			using(StreamWriter sw = new StreamWriter(_downloaded_list_path, true, Encoding.GetEncoding("shift-jis")))
+			using(StreamWriter sw = new StreamWriter(_download_log_path, true, Encoding.GetEncoding("shift-jis")))
 			{
 				if (!success && e == null) throw new ArgumentNullException();
 				if (!success) sw.Write("! ");

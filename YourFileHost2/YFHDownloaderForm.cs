@@ -297,9 +297,9 @@ namespace YourFileHost2
 			this.MaximizeBox = false;
 			this.Name = "YFHDownloaderForm";
 			this.Text = "YFH Downloader";
-			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form1_KeyDown);
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
-			this.Load += new System.EventHandler(this.Form1_Load);
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.YFHDownloaderForm_KeyDown);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.YFHDownloaderForm_Closing);
+			this.Load += new System.EventHandler(this.YFHDownloaderForm_Load);
 			((System.ComponentModel.ISupportInitialize)(this.statusBarPanel1)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.statusBarPanel2)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.statusBarPanel3)).EndInit();
@@ -307,7 +307,7 @@ namespace YourFileHost2
 
 		}
 		#endregion
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void YFHDownloaderForm_Load(object sender, System.EventArgs e)
 		{
 			_vg = new VideoGlue(this);
 			SetColumnWidths();
@@ -317,9 +317,9 @@ namespace YourFileHost2
 			if (System.Environment.GetCommandLineArgs().Length == 3)
 				DownloadRequestFromMSIE.StartClient();
 		}
-		private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void YFHDownloaderForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			SavePrefereces();
+			SavePreferences();
 			if (_dm != null)
 				CancelDownload();
 		}
@@ -367,7 +367,7 @@ namespace YourFileHost2
 		{
 			UpdateStatusListView();
 		}
-		private void Form1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+		private void YFHDownloaderForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			if (e.Alt && !e.Control && !e.Shift)
 			{
@@ -471,7 +471,7 @@ namespace YourFileHost2
 			foreach (ColumnHeader hdr in _lv_status.Columns)
 				hdr.Width = widths[i++];
 		}
-		private void SavePrefereces()
+		private void SavePreferences()
 		{
 			// 幅の保存
 			int[] widths = new int[_lv_status.Columns.Count];

@@ -154,9 +154,9 @@ namespace YourFileHost2 {
 				_downloader.CancelAndWait();
 			}
 
-			string fileName = Path.GetFileName(_save_path);
+			string file_name = Path.GetFileName(_save_path);
 			string dir = Path.GetDirectoryName(_save_path);
-			_downloader = new YFHDownloader2(this, _video_uri, dir, fileName);
+			_downloader = new YFHDownloader2(this, _video_uri, dir, file_name);
 			_downloader.EvCompleted += new YFHDownloader2.DownloadEventHandler(OnCompleted);
 			_downloader.EvFailed += new YFHDownloader2.DownloadExceptionEventHandler(OnFailed);
 			_downloader.Start();
