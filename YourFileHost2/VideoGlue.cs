@@ -130,7 +130,6 @@ namespace YourFileHost2 {
             return null;
         }
 
-        private string[] _paths;
         private string _output_path;
 
         /// <summary>
@@ -163,8 +162,6 @@ namespace YourFileHost2 {
 
             if (!Directory.Exists(this._joined_directory))
                 Directory.CreateDirectory(this._joined_directory);
-
-            this._paths = paths;
 
             Join(paths);
         }
